@@ -14,7 +14,7 @@ namespace Evritra.Voice.Common
     /// Wraps the SSO agent for one signed-in account. Every state change writes into EvritraID, so
     /// Initialize must run first; the other methods dereference EvritraID without a null check.
     /// </summary>
-    internal class EvritraIDWorldWideInstance : IEvritraIDInterface
+    public class EvritraIDWorldWideInstance : IEvritraIDInterface
     {
         #region Field
 
@@ -509,7 +509,7 @@ namespace Evritra.Voice.Common
                     int delayCount = 0;
 
                     //检查网络情况
-                    while (!NetworkHelper.CheckNet() && delayCount < 10)
+                    while (!WindowHelper.IsInternetConnected() && delayCount < 10)
                     {
                         await Task.Delay(1000);
                         delayCount++;
@@ -734,7 +734,7 @@ namespace Evritra.Voice.Common
                 int delayCount = 0;
 
                 //检查网络情况
-                while (!NetworkHelper.CheckNet() && delayCount < 10)
+                while (!WindowHelper.IsInternetConnected() && delayCount < 10)
                 {
                     Thread.Sleep(1000);
                     delayCount++;

@@ -1,0 +1,8 @@
+namespace Evritra.Voice.DataModels.UI
+{
+    public enum EvritraIDLoginStatus
+    {
+        OFFLINE,
+        ONLINE
+    }
+}
