@@ -1553,8 +1553,8 @@ namespace Evritra.Voice.Common
                     _events &= ~(uint)2;
                 }
 
-                // Any request that includes bit 1 or bit 2 clears the whole mask and the callback.
-                if ((events & 3) != 0)
+                // The callback is dropped only when no event is left registered.
+                if ((_events & 3) == 0)
                 {
                     _events = 0;
                     _audioHandleCallback = null;
