@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.NetworkInformation;
 using Xunit;
 
 namespace Evritra.Voice.Common.Tests
@@ -61,6 +62,12 @@ namespace Evritra.Voice.Common.Tests
 
             Assert.True(WindowHelper.IsUWPAppInstalled("Evritra.Voice_8wekyb3d8bbwe"));
             Assert.False(WindowHelper.IsUWPAppInstalled("Evritra.Other_8wekyb3d8bbwe"));
+        }
+
+        [Fact]
+        public void IsInternetConnectedAgreesWithTheNetworkInterfaces()
+        {
+            Assert.Equal(NetworkInterface.GetIsNetworkAvailable(), WindowHelper.IsInternetConnected());
         }
     }
 }

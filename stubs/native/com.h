@@ -77,3 +77,4 @@ inline HRESULT HandOver(IUnknown *object, const GUID &riid, void **ppv) {
 
 // Each stand-in's classes; REGDB_E_CLASSNOTREG for a class it does not have.
 HRESULT CreateCoreAudioClass(const GUID &clsid, const GUID &riid, void **ppv);
+HRESULT CreateOutlookClass(const GUID &clsid, const GUID &riid, void **ppv);

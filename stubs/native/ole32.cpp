@@ -6,5 +6,6 @@ extern "C" HRESULT CoCreateInstance(const GUID *rclsid, IUnknown *outer, DWORD, 
     if (!rclsid || !riid || !ppv) return E_POINTER;
     *ppv = nullptr;
     if (outer) return CLASS_E_NOAGGREGATION;
-    return CreateCoreAudioClass(*rclsid, *riid, ppv);
+    HRESULT hr = CreateCoreAudioClass(*rclsid, *riid, ppv);
+    return hr == REGDB_E_CLASSNOTREG ? CreateOutlookClass(*rclsid, *riid, ppv) : hr;
 }
