@@ -216,12 +216,14 @@ namespace Evritra.Voice.Common.Tests
             Assert.True(CoreAudioWrapper.RegisterAudioEvent(1, OnAudioEvent));
             try
             {
+                // The stand-in calls the volume listeners before the setter returns.
+                KeyValuePair<string, int> change;
                 CoreAudioWrapper.SetVolume(37);
-                Assert.Equal(new KeyValuePair<string, int>("speaker", 37), changes.Take());
+                Assert.True(changes.TryTake(out change) && change.Key == "speaker" && change.Value == 37);
                 CoreAudioWrapper.RefreshAudioVolume();
-                Assert.Equal(new KeyValuePair<string, int>("speaker", 37), changes.Take());
+                Assert.True(changes.TryTake(out change) && change.Key == "speaker" && change.Value == 37);
                 CoreAudioWrapper.SetMicMute(true);
-                Assert.Equal(new KeyValuePair<string, int>("mic", 1), changes.Take());
+                Assert.True(changes.TryTake(out change) && change.Key == "mic" && change.Value == 1);
                 CoreAudioWrapper.SetMicMute(false);
 
                 Assert.Equal(0, CoreAudioWrapper.SetDefaultEndpoint(Headphones));
