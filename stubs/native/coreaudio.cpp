@@ -7,6 +7,7 @@
 // E_NOTIMPL. Registered clients are called with no lock held, since they call back in.
 #include "com.h"
 
+#include <algorithm>
 #include <chrono>
 #include <cmath>
 #include <codecvt>
@@ -291,6 +292,7 @@ static void LoadDevices() {
             size_t b = field.find_first_not_of(" \t\r"), e = field.find_last_not_of(" \t\r");
             f.push_back(b == std::string::npos ? "" : field.substr(b, e - b + 1));
         }
+        if (f.empty()) continue;
         if ((f[0] == "render" || f[0] == "capture") && f.size() >= 8) {
             auto ep = std::make_unique<Endpoint>();
             ep->flow = f[0] == "render" ? eRender : eCapture;
@@ -365,7 +367,7 @@ class PropertyStore : public IPropertyStore {
 public:
     COM_UNKNOWN_METHODS
     explicit PropertyStore(Endpoint *ep) : ep_(ep) {}
-    HRESULT GetCount(DWORD *count) override { *count = 2; return S_OK; }
+    HRESULT GetCount(DWORD *) override { return E_NOTIMPL; }
     HRESULT GetAt(DWORD, PROPERTYKEY *) override { return E_NOTIMPL; }
     HRESULT GetValue(const PROPERTYKEY &key, PROPVARIANT *value) override {
         memset(value, 0, sizeof(PROPVARIANT));
