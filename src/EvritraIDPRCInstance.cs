@@ -303,8 +303,8 @@ namespace Evritra.Voice.Common
         }
 
         /// <summary>
-        /// The BSTR created for RealmImg is never freed here. The unmanaged block is released right
-        /// after the call, so the library must not keep loginOptionPtr.
+        /// The BSTR and the unmanaged block are released right after the call, so the library must
+        /// not keep loginOptionPtr.
         /// </summary>
         private int LoginByGroup(IntPtr parentWindow, LOGIN_CALLBACK callback)
         {
@@ -313,16 +313,16 @@ namespace Evritra.Voice.Common
             loginOption.RealmImg = Marshal.StringToBSTR("1");
             loginOption.lang = CultureInfoManager.CurrentUICulture.LCID;
             var loginOptionPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LoginOptions_SDK)));
-            // Passing true tells the marshaller to free whatever the block already holds. That
-            // assumes freshly allocated memory reads as empty.
-            Marshal.StructureToPtr(loginOption, loginOptionPtr, true);
+            // The block is fresh, so the marshaller has nothing old in it to free.
+            Marshal.StructureToPtr(loginOption, loginOptionPtr, false);
             var result = LoginByGroup(REALM, parentWindow, callback, loginOptionPtr);
             Marshal.FreeHGlobal(loginOptionPtr);
+            Marshal.FreeBSTR(loginOption.RealmImg);
             return result;
         }
 
         /// <summary>
-        /// Each string field is copied into a new BSTR; these are not freed after the call.
+        /// Each string field is copied into a new BSTR; these are freed after the call.
         /// </summary>
         private int LoginByGroup(IntPtr parentWindow, LOGIN_CALLBACK callback, LoginOptions loginOptions)
         {
@@ -345,9 +345,14 @@ namespace Evritra.Voice.Common
             loginOption.preserve2 = loginOptions.preserve2;
             loginOption.preserve3 = loginOptions.preserve3;
             var loginOptionPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(LoginOptions_SDK)));
-            Marshal.StructureToPtr(loginOption, loginOptionPtr, true);
+            Marshal.StructureToPtr(loginOption, loginOptionPtr, false);
             var result = LoginByGroup(REALM, parentWindow, callback, loginOptionPtr);
             Marshal.FreeHGlobal(loginOptionPtr);
+            foreach (var bstr in new[] { loginOption.CustomPhotoFullPath, loginOption.LoginTxt, loginOption.RealmImg, loginOption.MainColor,
+                loginOption.Hideqq, loginOption.Hidesina, loginOption.UserType, loginOption.UAgreementTxt, loginOption.UAgreementUrl })
+            {
+                Marshal.FreeBSTR(bstr);
+            }
             return result;
         }
 
@@ -476,9 +481,8 @@ namespace Evritra.Voice.Common
                     }
                     else if (LoginStatus == EvritraIDLoginStatus.OFFLINE && !string.IsNullOrEmpty(EvritraID.Token))
                     {
-                        // The replacement object carries no AppID, unlike the one built in
-                        // Initialize.
-                        EvritraID = new EvritraIDData();
+                        // The replacement object keeps the AppID, like the one built in Initialize.
+                        EvritraID = new EvritraIDData() { AppID = S_EvritraAppID };
                         LogOutEvent?.Invoke(1);
                     }
                 }

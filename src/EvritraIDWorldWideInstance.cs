@@ -275,11 +275,11 @@ namespace Evritra.Voice.Common
                     int status;
                     if (!IsSSOResponseSuccess(ssoResponse, out status))
                     {
-                        Logger.Instance.Error("EvritraIDWorldWideInstance", "OnLoginCallback", "EnableSSO: Failure, status = {0}", ssoResponse.status);
+                        Logger.Instance.Error("EvritraIDWorldWideInstance", "OnLoginCallback", "EnableSSO: Failure, status = {0}", status);
                         // On a signature failure, a silent request is retried once to pick up a
                         // fresh token and device id. LogInSuccessEvent is raised whether or not
                         // the retry works.
-                        if (ssoResponse.status == Convert.ToInt32(ResponseStatus.INVALID_CLIENT_APP_SIGNATURE))
+                        if (status == Convert.ToInt32(ResponseStatus.INVALID_CLIENT_APP_SIGNATURE))
                         {
                             RequestTokenResponse requestTokenResponse = ssoAgent.RequestTokenSilently();
                             if (requestTokenResponse != null && requestTokenResponse.success)
@@ -448,9 +448,7 @@ namespace Evritra.Voice.Common
                     var response = ssoAgent.GetUserProfile(EvritraID.Token);
                     if (response == null || response.success == false || string.IsNullOrEmpty(response.jsonResponse))
                     {
-                        // When response is null, this dereference throws into the catch, so no
-                        // logout happens in that case.
-                        if (response.status == 1005)
+                        if (response?.status == 1005)
                         {
                             //这个code标示LENOVOID TOKEN INVALID
                             await RefreshEvritraIDUADToken();
@@ -518,7 +516,7 @@ namespace Evritra.Voice.Common
                     var requestTokenResponse = ssoAgent.RequestTokenSilently();
                     bool requestOK = false;
                     // Status 1001 gets one extra fixed 10 second wait before the second request.
-                    if (requestTokenResponse.status == 1001)
+                    if (requestTokenResponse?.status == 1001)
                     {
                         Logger.Instance.Error("EvritraIDWorldWideInstance", "RefreshEvritraIDUADToken", $"first get failed {requestTokenResponse.status}");
 
@@ -533,7 +531,7 @@ namespace Evritra.Voice.Common
                     }
 
                     Logger.Instance.Info("EvritraIDWorldWideInstance",
-                        "RefreshEvritraIDUADToken", $"Status = {requestTokenResponse.status} & token = {MaskToken(requestTokenResponse.uadToken)}");
+                        "RefreshEvritraIDUADToken", $"Status = {requestTokenResponse?.status} & token = {MaskToken(requestTokenResponse?.uadToken)}");
                     int status;
                     if (IsSSOResponseSuccess(requestTokenResponse, out status) && IsSSOTokenValid(requestTokenResponse.uadToken))
                     {
@@ -551,7 +549,7 @@ namespace Evritra.Voice.Common
                     if (!requestOK)
                     {
                         Logger.Instance.Info("EvritraIDWorldWideInstance", "RefreshEvritraIDUADToken",
-                            $"try again and Status = {requestTokenResponse.status} & token = {MaskToken(requestTokenResponse.uadToken)}");
+                            $"try again and Status = {requestTokenResponse?.status} & token = {MaskToken(requestTokenResponse?.uadToken)}");
 
                         requestTokenResponse = ssoAgent.RequestTokenSilently();
                         if (this.IsSSOResponseSuccess(requestTokenResponse, out status) && IsSSOTokenValid(requestTokenResponse.uadToken))
@@ -742,7 +740,7 @@ namespace Evritra.Voice.Common
 
                 var requestTokenResponse = ssoAgent.RequestTokenSilently();
                 bool requestOK = false;
-                if (requestTokenResponse.status == 1001)
+                if (requestTokenResponse?.status == 1001)
                 {
                     Logger.Instance.Error("EvritraIDWorldWideInstance", "RefreshEvritraIdSync", $"first get failed {requestTokenResponse.status}");
 
@@ -757,7 +755,7 @@ namespace Evritra.Voice.Common
                 }
 
                 Logger.Instance.Info("EvritraIDWorldWideInstance",
-                    "RefreshEvritraIdSync", $"Status = {requestTokenResponse.status} & token = {MaskToken(requestTokenResponse.uadToken)}");
+                    "RefreshEvritraIdSync", $"Status = {requestTokenResponse?.status} & token = {MaskToken(requestTokenResponse?.uadToken)}");
                 int status;
                 if (IsSSOResponseSuccess(requestTokenResponse, out status) && IsSSOTokenValid(requestTokenResponse.uadToken))
                 {
@@ -775,7 +773,7 @@ namespace Evritra.Voice.Common
                 if (!requestOK)
                 {
                     Logger.Instance.Info("EvritraIDWorldWideInstance", "RefreshEvritraIdSync",
-                        $"try again and Status = {requestTokenResponse.status} & token = {MaskToken(requestTokenResponse.uadToken)}");
+                        $"try again and Status = {requestTokenResponse?.status} & token = {MaskToken(requestTokenResponse?.uadToken)}");
 
                     requestTokenResponse = ssoAgent.RequestTokenSilently();
                     if (this.IsSSOResponseSuccess(requestTokenResponse, out status) && IsSSOTokenValid(requestTokenResponse.uadToken))
