@@ -68,7 +68,7 @@ namespace Evritra.Voice.Common
                         _notificationContainer.DeleteContainer(section);
                     }
                 }
-                else
+                else if (!string.IsNullOrEmpty(key))
                 {
                     var containerMachine = _notificationContainer.CreateContainer(section,
                     ApplicationDataCreateDisposition.Always);

@@ -179,17 +179,17 @@ namespace Evritra.Voice.Common
         public static readonly DateTimeConverter Default = new DateTimeConverter();
 
         /// <summary>
-        /// The epoch is converted to local time once, at type load. For example, 86400000 becomes
-        /// one day after local midnight of 1970-01-01.
+        /// The epoch in UTC; each value is converted to local time with the offset of its own date.
+        /// For example, 86400000 becomes 1970-01-02 00:00 UTC in local time.
         /// </summary>
-        private static readonly DateTime _BeginTime = new DateTime(1970, 1, 1).ToLocalTime();
+        private static readonly DateTime _BeginTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             // Json.NET reports integer tokens as long, so int-sized values also take this path.
             if (reader.ValueType == typeof(long))
             {
-                return _BeginTime.AddMilliseconds((long)reader.Value);
+                return _BeginTime.AddMilliseconds((long)reader.Value).ToLocalTime();
             }
             return base.ReadJson(reader, objectType, existingValue, serializer);
         }

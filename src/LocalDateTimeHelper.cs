@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Evritra.Voice.Common
@@ -80,8 +81,8 @@ namespace Evritra.Voice.Common
                 {
                     string time = match.Value.Substring(8, 5);
                     // A bare HH:mm is parsed as today's date, so the output shows today's date
-                    // along with the time.
-                    DateTime dt = Convert.ToDateTime(time);
+                    // along with the time. The marker holds local time, so nothing is shifted.
+                    DateTime dt = DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
                     dt = dt.ToLocalTime();
                     timeText = (dt.ToShortDateString() + "  " + dt.ToShortTimeString());
                 }
@@ -108,7 +109,7 @@ namespace Evritra.Voice.Common
                     string time = match.Value.Substring(8, targetLength);
                     // Parsing the 月/日 text depends on the current culture. A parse failure keeps
                     // the raw marker in the message.
-                    DateTime dt = Convert.ToDateTime(time);
+                    DateTime dt = DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
                     dt = dt.ToLocalTime();
                     timeText = (dt.ToShortDateString() + "  " + dt.ToShortTimeString());
                 }
@@ -131,7 +132,7 @@ namespace Evritra.Voice.Common
                 {
                     int targetLength = match.Value.Length - 11;
                     string time = match.Value.Substring(8, targetLength);
-                    DateTime dt = Convert.ToDateTime(time);
+                    DateTime dt = DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
                     dt = dt.ToLocalTime();
                     timeText = (dt.ToShortDateString() + "  " + dt.ToShortTimeString());
                 }

@@ -80,6 +80,9 @@ namespace Evritra.Voice.Common
 
             Task t = new Task(() =>
             {
+                // Set once the callback has the location, so that an exception it throws is not
+                // taken for a failed lookup and the callback is not called again.
+                bool answered = false;
                 // Each ak/sk pair is tried in order; the first pair that gets status 0 wins, and
                 // the remaining pairs are skipped.
                 foreach (var aksn in AKSNMap)
@@ -129,6 +132,7 @@ namespace Evritra.Voice.Common
 
                             if (callback != null)
                             {
+                                answered = true;
                                 callback(info);
                             }
                             // Returning here stops the loop, so the empty fallback below only runs
@@ -136,7 +140,7 @@ namespace Evritra.Voice.Common
                             return;
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception e) when (!answered)
                     {
                         Logger.Instance.Error("Locator", "GetLocation", "GetLocation with {0} failed for {1}.", aksn.Key, e.Message);
                     }

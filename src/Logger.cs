@@ -243,6 +243,7 @@ namespace Evritra.Voice.Common
         private static string messageFormatWithExceptinCallStack = "{0}::{1}:\r\n{2}\r\n\tException:\t{3}\r\n\tMessage:\t{4}\r\n\tCallStack:\r\n\t{5}";
         private static string messageFormatWithInnerExceptinCallStack = "{0}::{1}:\r\n{2}\r\n\tException:\t{3}\r\n\tMessage:\t{4}\r\n\tCallStack:\r\n\t{5}\r\n\tInner Ex:\t{6}\r\n\tMessage:\t{7}\r\n\tCallStack:\r\n\t{8}";
         private bool _isLoaded = false;
+        private string _defaultLevel = "OFF";
 
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, ControlAppDomain = true)]
         public void LoadConfig2(string logFullname, string logRepository = null, string defaultLevel = "OFF")
@@ -265,11 +266,13 @@ namespace Evritra.Voice.Common
                     Layout = new PatternLayout("%date [%thread] %-5level - %message%newline"),
                     ImmediateFlush = true
                 };
-                appender.ActivateOptions();
 
                 // CreateRepository throws if this name already exists, so a second call with the
-                // same name lands in the catch and leaves logging disabled.
+                // same name lands in the catch, before the file is opened, and logging goes on as
+                // the earlier load left it.
                 _repository = LogManager.CreateRepository(logRepository);
+                appender.ActivateOptions();
+                _defaultLevel = defaultLevel;
                 string level = defaultLevel;
                 try
                 {
@@ -329,7 +332,7 @@ namespace Evritra.Voice.Common
             }
             catch (Exception)
             {
-                _isLoaded = false;
+                _isLoaded = _log != null;
             }
         }
 
@@ -344,9 +347,9 @@ namespace Evritra.Voice.Common
                     return;
                 }
 
-                // Unlike LoadConfig2, the default when the registry gives no value is Off, not the
-                // caller's defaultLevel.
-                string level = "OFF";
+                // As in LoadConfig2, the default when the registry gives no value is the caller's
+                // defaultLevel.
+                string level = _defaultLevel;
                 try
                 {
                     RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Evritra\lva");
@@ -385,10 +388,8 @@ namespace Evritra.Voice.Common
                         _repository.Threshold = log4net.Core.Level.Off;
                         break;
                 }
-
-                // Called without an appender; it only applies the new threshold to the repository
-                // that already exists.
-                log4net.Config.BasicConfigurator.Configure(_repository);
+                // The new threshold applies to the repository as it is set; its appenders stay as
+                // they are.
 
             }
             catch (Exception)
@@ -399,9 +400,9 @@ namespace Evritra.Voice.Common
         private void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs args)
         {
             Exception e = (Exception)args.ExceptionObject;
-            // The exception message is passed as the format string, and the crash text as its only
-            // argument, so a "{0}" inside the message would be replaced.
-            _sInstance.Fatal("App", "UnhandledExceptionHandler", e.Message, "Applicaton crash!!!");
+            // The exception goes in as an argument, with its type, message and stack, so braces in
+            // its message stay as they are.
+            _sInstance.Fatal("App", "UnhandledExceptionHandler", "Applicaton crash!!!\r\n{0}", e);
         }
 
         /// <summary>

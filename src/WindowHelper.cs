@@ -94,8 +94,8 @@ namespace Evritra.Voice.Common
 
         /// <summary>
         /// Reads the current style, clears the maximize-box bit and writes the result back. With
-        /// hideInTaskView, the 0x80 bit is also set in that same style value. The handle is zero
-        /// until the window's source has been created.
+        /// hideInTaskView, the window is also hidden from task view through its extended style. The
+        /// handle is zero until the window's source has been created.
         /// </summary>
         public static void DisableMaximize(Window window, bool hideInTaskView = false)
         {
@@ -104,7 +104,7 @@ namespace Evritra.Voice.Common
             var value = (int)GetWindowLong(hwnd, GWL_STYLE);
             value &= ~((int)WS_MAXMIZEBOX);
             if (hideInTaskView)
-                value |= WS_EX_TOOLWINDOW;
+                HideInTaskView(window);
 
             SetWindowLong(hwnd, GWL_STYLE, value & ~((int)WS_MAXMIZEBOX));
 
@@ -113,9 +113,8 @@ namespace Evritra.Voice.Common
         public static void HideInTaskView(Window window)
         {
             var hwnd = new WindowInteropHelper(window).Handle;
-            // Index -20 is the extended style. The whole value is replaced by the tool-window bit,
-            // so other extended bits are not kept.
-            SetWindowLong(hwnd, -20, WS_EX_TOOLWINDOW);
+            // Index -20 is the extended style. The tool-window bit is added to the bits it has.
+            SetWindowLong(hwnd, -20, (int)GetWindowLong(hwnd, -20) | WS_EX_TOOLWINDOW);
         }
     }
 }

@@ -4,6 +4,9 @@ using System.IO;
 using System.Net.NetworkInformation;
 using Xunit;
 
+// HelperTests sets the machine's time zone for a moment, which no other test may see.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Evritra.Voice.Common.Tests
 {
     public class HelperTests
@@ -27,25 +30,51 @@ namespace Evritra.Voice.Common.Tests
             var reply = "{\"Text\":\"hi\",\"Time\":86400000}".DeserializeByJsonNet<Reply>();
             Assert.Equal("hi", reply.Text);
             Assert.Equal(new DateTime(1970, 1, 1).ToLocalTime().AddDays(1), reply.Time);
+            // Summer time is an hour ahead of the zone's offset in 1970.
+            InZone("Europe/Berlin", () => Assert.Equal(new DateTime(2021, 7, 1, 2, 0, 0), "{\"Time\":1625097600000}".DeserializeByJsonNet<Reply>().Time));
             Assert.Null("{\"Text\":".DeserializeByJsonNet<Reply>());
+        }
+
+        /// <summary>
+        /// Runs check with the machine's time zone set to the named one, then puts it back.
+        /// </summary>
+        private static void InZone(string zone, Action check)
+        {
+            string saved = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                check();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", saved);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         private static string Shown(DateTime time)
         {
-            DateTime local = time.ToLocalTime();
-            return local.ToShortDateString() + "  " + local.ToShortTimeString();
+            return time.ToShortDateString() + "  " + time.ToShortTimeString();
         }
 
+        /// <summary>
+        /// A marker holds the local time, so it is shown as it is, outside UTC too.
+        /// </summary>
         [Fact]
         public void LocalDateTimeHelperFormatsEachTimeMarker()
         {
-            DateTime today = DateTime.Today;
-            Assert.Equal("at " + Shown(today.AddHours(9).AddMinutes(30)) + ".",
-                LocalDateTimeHelper.GetTimeProtocolFormatText("at #-#time:09:30#-#."));
-            Assert.Equal("on " + Shown(new DateTime(today.Year, 3, 5, 18, 5, 0)),
-                LocalDateTimeHelper.GetTimeProtocolFormatText("on #-#time:3月5日18:05#-#"));
-            Assert.Equal(Shown(new DateTime(2024, 12, 31, 23, 59, 0)) + " done",
-                LocalDateTimeHelper.GetTimeProtocolFormatText("#-#time:2024年12月31日23:59#-# done"));
+            InZone("Asia/Shanghai", () =>
+            {
+                DateTime today = DateTime.Today;
+                Assert.Equal("at " + Shown(today.AddHours(9).AddMinutes(30)) + ".",
+                    LocalDateTimeHelper.GetTimeProtocolFormatText("at #-#time:09:30#-#."));
+                Assert.Equal("on " + Shown(new DateTime(today.Year, 3, 5, 18, 5, 0)),
+                    LocalDateTimeHelper.GetTimeProtocolFormatText("on #-#time:3月5日18:05#-#"));
+                Assert.Equal(Shown(new DateTime(2024, 12, 31, 23, 59, 0)) + " done",
+                    LocalDateTimeHelper.GetTimeProtocolFormatText("#-#time:2024年12月31日23:59#-# done"));
+            });
 
             Assert.True(LocalDateTimeHelper.IsTimeProtocol("#-#time:09:30#-#"));
             Assert.False(LocalDateTimeHelper.IsTimeProtocol("no marker"));

@@ -1,6 +1,7 @@
 using Evritra.Voice.Stubs;
 using Evritra.VoiceClientPlugin;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
@@ -49,14 +50,23 @@ namespace Evritra.Voice.Common.Tests
             Assert.Null(refused.City);
             Assert.Null(refused.Area);
 
+            // A callback that throws gets the location once; its fault is no failed lookup.
             var service = new MapServiceStandIn(new Dictionary<string, string> { { "YOUR_MAP_SERVICE_AK", "YOUR_MAP_SERVICE_SK" } }, "广东省", "深圳市", "南山区");
             current.Service = service;
+            var answers = new BlockingCollection<LocationInfo>();
+            Locator.Instance.GetCurrentLocation(location =>
+            {
+                answers.Add(location);
+                throw new InvalidOperationException("the caller's own fault");
+            });
+            Assert.True(answers.TryTake(out LocationInfo first, TimeSpan.FromSeconds(30)));
+            Assert.Equal("深圳市", first.City);
+            Assert.False(answers.TryTake(out _, TimeSpan.FromSeconds(1)));
+
             LocationInfo located = Locate();
             Assert.Equal("广东省", located.Province);
             Assert.Equal("深圳市", located.City);
             Assert.Equal("南山区", located.Area);
-
-            Assert.Equal("深圳市", Locate().City);
             Assert.Equal(1, service.RequestCount);
         }
     }
