@@ -56,6 +56,7 @@ namespace Evritra.Voice.Common
 
         //当前默认输入输出 device_ID
         private static string current_default_device = "";
+        private static string current_default_mic_device = "";
 
 
         //构造函数，完成必要初始化
@@ -310,6 +311,7 @@ namespace Evritra.Voice.Common
                 if (_epVolume != null && _volumeCallback != null)
                 {
                     _epVolume.UnregisterControlChangeNotify(_volumeCallback);
+                    Marshal.ReleaseComObject(_epVolume);
                 }
 
                 // The field is overwritten with the current default endpoint. If there is none,
@@ -339,6 +341,7 @@ namespace Evritra.Voice.Common
                 if (_epCapture != null && _CaptureCallback != null)
                 {
                     _epCapture.UnregisterControlChangeNotify(_CaptureCallback);
+                    Marshal.ReleaseComObject(_epCapture);
                 }
 
                 _epCapture = GetCaptureEndpointVolumeObject();
@@ -865,7 +868,6 @@ namespace Evritra.Voice.Common
                                 if (apps == null)
                                 {
                                     bFound = true;
-                                    break;
                                 }
                                 else
                                 {
@@ -1186,31 +1188,32 @@ namespace Evritra.Voice.Common
             {
                 Logger.Instance.Error("CoreAudioWrapper", "StartMonitorVoiceSync", ex.Message);
             }
-
-            // Cleanup runs after both a normal stop and an exception. Early returns inside the try
-            // block skip it.
-            if (audioCaptureClient != null)
+            finally
             {
-                Marshal.ReleaseComObject(audioCaptureClient);
-                audioCaptureClient = null;
-            }
+                // Cleanup runs after a normal stop, an exception and an early return.
+                if (audioCaptureClient != null)
+                {
+                    Marshal.ReleaseComObject(audioCaptureClient);
+                    audioCaptureClient = null;
+                }
 
-            if (audioClient != null)
-            {
-                Marshal.ReleaseComObject(audioClient);
-                audioClient = null;
-            }
+                if (audioClient != null)
+                {
+                    Marshal.ReleaseComObject(audioClient);
+                    audioClient = null;
+                }
 
-            if (mmDevice != null)
-            {
-                Marshal.ReleaseComObject(mmDevice);
-                mmDevice = null;
-            }
+                if (mmDevice != null)
+                {
+                    Marshal.ReleaseComObject(mmDevice);
+                    mmDevice = null;
+                }
 
-            if (pWfx != IntPtr.Zero)
-            {
-                Marshal.FreeCoTaskMem(pWfx);
-                pWfx = IntPtr.Zero;
+                if (pWfx != IntPtr.Zero)
+                {
+                    Marshal.FreeCoTaskMem(pWfx);
+                    pWfx = IntPtr.Zero;
+                }
             }
         }
 
@@ -1351,29 +1354,31 @@ namespace Evritra.Voice.Common
             {
                 Logger.Instance.Error("CoreAudioWrapper", "GetLoopbackDeviceWorkingStatus", ex.Message);
             }
-
-            if (audioCaptureClient != null)
+            finally
             {
-                Marshal.ReleaseComObject(audioCaptureClient);
-                audioCaptureClient = null;
-            }
+                if (audioCaptureClient != null)
+                {
+                    Marshal.ReleaseComObject(audioCaptureClient);
+                    audioCaptureClient = null;
+                }
 
-            if (audioClient != null)
-            {
-                Marshal.ReleaseComObject(audioClient);
-                audioClient = null;
-            }
+                if (audioClient != null)
+                {
+                    Marshal.ReleaseComObject(audioClient);
+                    audioClient = null;
+                }
 
-            if (mmDevice != null)
-            {
-                Marshal.ReleaseComObject(mmDevice);
-                mmDevice = null;
-            }
+                if (mmDevice != null)
+                {
+                    Marshal.ReleaseComObject(mmDevice);
+                    mmDevice = null;
+                }
 
-            if (pWfx != IntPtr.Zero)
-            {
-                Marshal.FreeCoTaskMem(pWfx);
-                pWfx = IntPtr.Zero;
+                if (pWfx != IntPtr.Zero)
+                {
+                    Marshal.FreeCoTaskMem(pWfx);
+                    pWfx = IntPtr.Zero;
+                }
             }
 
             Logger.Instance.Error("CoreAudioWrapper", "GetLoopbackDeviceWorkingStatus", string.Format("return {0}", voice_times > 10));
@@ -1388,12 +1393,15 @@ namespace Evritra.Voice.Common
             if (string.IsNullOrEmpty(device_id) || string.IsNullOrEmpty(device_type))
                 return;
 
-            // The last id is cached even when nobody is subscribed, so repeated notifications for
-            // the same device are dropped. The same field holds both speaker and mic ids.
-            if (current_default_device == device_id)
+            // The last id of each flow is cached even when nobody is subscribed, so repeated
+            // notifications for the same device are dropped. Speaker and mic ids are kept apart.
+            bool is_speaker = device_type == "default_speakerdevice";
+            if ((is_speaker ? current_default_device : current_default_mic_device) == device_id)
                 return;
-            else
+            else if (is_speaker)
                 current_default_device = device_id;
+            else
+                current_default_mic_device = device_id;
 
             lock (_EventLock)
             {
@@ -1754,14 +1762,15 @@ namespace Evritra.Voice.Common
         //私有函数
         private static void AudioHandle(uint event_handle, string data_handle)
         {
-            if (_audioHandleCallback == null)
+            var callback = _audioHandleCallback;
+            if (callback == null)
                 return;
 
             // The callback runs on a thread-pool task. The order of events is not guaranteed, and
             // exceptions from the callback do not reach the caller.
             Task task = new Task(() =>
             {
-                _audioHandleCallback(event_handle, data_handle);
+                callback(event_handle, data_handle);
             });
             task.Start();
         }
@@ -1981,12 +1990,12 @@ namespace Evritra.Voice.Common
                 {
                     bytedata[pxCurpoint++] = bytesToInt(pcmdata, i);
                 }
-                // The maximum of the unsigned 24-bit values is scaled by 100, so any non-zero byte
-                // saturates the result at 10.
+                // The peak of the signed 24-bit samples, as a fraction of full scale, is scaled by
+                // 100 as for 32-bit float samples.
                 max = bytedata.Max();
                 if (max > 0)
                 {
-                    intencity = (int)(max * 100);
+                    intencity = (int)(max / 8388608 * 100);
                 }
 
                 if (intencity > 10)
@@ -2047,12 +2056,12 @@ namespace Evritra.Voice.Common
             int value = 0;
             try
             {
-                // Little-endian 24-bit sample read without sign extension, so the result is
-                // 0..16777215.
+                // Little-endian 24-bit sample, sign-extended from the top byte, so the result is
+                // -8388608..8388607.
                 value = (int)((src[offset] & 0xFF)
                             | ((src[offset + 1] & 0xFF) << 8)
                             | ((src[offset + 2] & 0xFF) << 16)
-                            );
+                            ) << 8 >> 8;
             }
             catch (Exception ex)
             {

@@ -229,6 +229,10 @@ namespace Evritra.Voice.Common.Tests
                 Assert.Equal(0, CoreAudioWrapper.SetDefaultEndpoint(Headphones));
                 WaitForDeviceEvent(Headphones, "default_speakerdevice");
                 Assert.Equal(Headphones, CoreAudioWrapper.GetDefaultLoopbackDevice());
+                // A new default microphone leaves the default speakers as they are.
+                Assert.Equal(0, CoreAudioWrapper.SetDefaultEndpoint(LineIn));
+                WaitForDeviceEvent(LineIn, "default_micdevice");
+                Assert.Equal(Headphones, CoreAudioWrapper.GetDefaultLoopbackDevice());
 
                 Assert.Equal(0, CoreAudioStandIn_SetEndpointState(DigitalOutput, (uint)DeviceState.Unplugged));
                 WaitForDeviceEvent(DigitalOutput, "unplugged_deivce");
@@ -239,6 +243,8 @@ namespace Evritra.Voice.Common.Tests
             {
                 CoreAudioWrapper.SetDefaultEndpoint(Speakers);
                 WaitForDeviceEvent(Speakers, "default_speakerdevice");
+                CoreAudioWrapper.SetDefaultEndpoint(Microphone);
+                WaitForDeviceEvent(Microphone, "default_micdevice");
                 CoreAudioWrapper.UnRegisterAudioEvent(3);
                 SystemPropertyChangedRiser.SystemPropertyChangedEvent -= onChange;
                 CoreAudioWrapper.SetVolume(volume);
