@@ -33,7 +33,7 @@ namespace Evritra.Voice.Common.Tests
                 Logger.Instance.Warn("LoggerTests", "Load", "warned {0}", 42);
                 Logger.Instance.Info("LoggerTests", "Load", "informed");
 
-                // A refresh applies the level and adds no appender.
+                // A refresh sets the level again and adds no appender.
                 Logger.Instance.RefreshLogLevel();
                 Assert.Single(LogManager.GetRepository(repository).GetAppenders());
             }
