@@ -37,9 +37,9 @@ namespace Evritra.Voice.Common
         //REFERENCE_TIME time units per second
         private const long REFTIMES_PER_SEC = 10000000;
         //开启声音监测标志
-        private static bool _isStartMointerDevice = false;
+        private static bool _isStartMonitorDevice = false;
         //5s后开启监测标志
-        private static bool _isStartMointerDevice_5s = false;
+        private static bool _isStartMonitorDevice_5s = false;
 
         //事件
         private static uint _events = 0;
@@ -115,8 +115,7 @@ namespace Evritra.Voice.Common
                 return;
             }
             IAudioSessionManager2 sessionManager = null;
-            Guid IID_IAudioSessionManager2 = typeof(IAudioSessionManager2).GUID;
-            endpoint.Activate(ref IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
+            endpoint.Activate(ref IIDs.IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
             sessionManager = (IAudioSessionManager2)o;
             // The endpoint can be released once the session manager is activated. The manager does
             // not depend on this reference.
@@ -189,10 +188,9 @@ namespace Evritra.Voice.Common
                 deviceEnumerator.GetDefaultAudioEndpoint(EDataFlow.eCapture, ERole.eMultimedia, out endpoint);
                 if (endpoint != null)
                 {
-                    Guid IID_IAudioSessionManager2 = typeof(IAudioSessionManager2).GUID;
                     // The session manager is kept in a static field because the session
                     // notification stays registered on it until UnregisterCoreAudioNotify runs.
-                    endpoint.Activate(ref IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
+                    endpoint.Activate(ref IIDs.IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
                     _sessionManager = (IAudioSessionManager2)o;
                     _sessionNotification = new AudioSessionNotification();
                     int result = _sessionManager.RegisterSessionNotification(_sessionNotification);
@@ -420,10 +418,9 @@ namespace Evritra.Voice.Common
                 }
 
                 IAudioSessionManager2 sessionManager = null;
-                Guid IID_IAudioSessionManager2 = typeof(IAudioSessionManager2).GUID;
                 // Sessions belong to the default multimedia render endpoint only. Apps playing on
                 // other devices are not touched.
-                endpoint.Activate(ref IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
+                endpoint.Activate(ref IIDs.IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
                 sessionManager = (IAudioSessionManager2)o;
                 if (sessionManager == null)
                 {
@@ -520,8 +517,7 @@ namespace Evritra.Voice.Common
                 }
 
                 IAudioSessionManager2 sessionManager = null;
-                Guid IID_IAudioSessionManager2 = typeof(IAudioSessionManager2).GUID;
-                endpoint.Activate(ref IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
+                endpoint.Activate(ref IIDs.IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
                 sessionManager = (IAudioSessionManager2)o;
                 if (sessionManager == null)
                 {
@@ -825,8 +821,7 @@ namespace Evritra.Voice.Common
                 }
                 //获取扬声器会话管理对象
                 IAudioSessionManager2 mgr = null;
-                Guid IID_IAudioSessionManager2 = typeof(IAudioSessionManager2).GUID;
-                speakers.Activate(ref IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
+                speakers.Activate(ref IIDs.IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
                 mgr = (IAudioSessionManager2)o;
                 if (mgr == null)
                 {
@@ -917,7 +912,7 @@ namespace Evritra.Voice.Common
         {
             // Builds the full HRESULT by OR-ing the code into the 0x88890000 base. For example,
             // code 0x1 gives 0x88890001.
-            return (long)(0x88890000 | (uint)code);
+            return 0x88890000 | (uint)code;
         }
 
         /// <summary>
@@ -1137,8 +1132,8 @@ namespace Evritra.Voice.Common
                 packet_buffer = new byte[packet_buffer_size];
                 // Setting the flag here means a StopMonitorVoice call made before this point is
                 // overwritten and the loop still runs.
-                _isStartMointerDevice = true;
-                while (_isStartMointerDevice)
+                _isStartMonitorDevice = true;
+                while (_isStartMonitorDevice)
                 {
                     int voice_intensity = 0;
                     byte[] temp;
@@ -1573,7 +1568,7 @@ namespace Evritra.Voice.Common
         }
 
         //停止监测
-        public static void StopMonitorVoice() { _isStartMointerDevice = false; }
+        public static void StopMonitorVoice() { _isStartMonitorDevice = false; }
 
         //查找设备（环回）
         public static bool IsFindSpeakerDevice(string device_id)
@@ -1679,15 +1674,15 @@ namespace Evritra.Voice.Common
                     }
 
                     //设备添加详细信息
-                    string device_device_name = GetDeviceName(device);
-                    SoundDevice deviceType = new SoundDevice
+                    string device_name = GetDeviceName(device);
+                    SoundDevice sound_device = new SoundDevice
                     {
-                        DeviceName = device_device_name,
+                        DeviceName = device_name,
                         DeviceIcon = GetDeviceIconID(device),
                         DeviceID = GetDeviceId(device),
-                        IsDefaultDevice = device_device_name == default_device_name ? true : false
+                        IsDefaultDevice = device_name == default_device_name
                     };
-                    result.Add(deviceType);
+                    result.Add(sound_device);
                 }
             }
             catch (Exception ex)
@@ -1740,15 +1735,15 @@ namespace Evritra.Voice.Common
                     }
 
                     //设备添加详细信息
-                    string device_device_name = GetDeviceName(device);
-                    SoundDevice deviceType = new SoundDevice
+                    string device_name = GetDeviceName(device);
+                    SoundDevice sound_device = new SoundDevice
                     {
-                        DeviceName = device_device_name,
+                        DeviceName = device_name,
                         DeviceIcon = GetDeviceIconID(device),
                         DeviceID = GetDeviceId(device),
-                        IsDefaultDevice = device_device_name == default_device_name ? true : false
+                        IsDefaultDevice = device_name == default_device_name
                     };
-                    result.Add(deviceType);
+                    result.Add(sound_device);
                 }
             }
             catch (Exception ex)
@@ -1824,11 +1819,11 @@ namespace Evritra.Voice.Common
         //获取设备属性（PKEY_DeviceClass_IconPath）
         private static string GetDeviceIconID(IMMDevice pDevice)
         {
-            string tempId = "0";
+            string icon_id = "0";
             int pos = -1;
             if (pDevice == null)
             {
-                return tempId;
+                return icon_id;
             }
 
             //获取设备属性接口
@@ -1836,7 +1831,7 @@ namespace Evritra.Voice.Common
             int hResult = pDevice.OpenPropertyStore(EStgmAccess.STGM_READ, out property_store);
             if (hResult < 0)
             {
-                return tempId;
+                return icon_id;
             }
 
             //获取属性中的PKEY_DeviceClass_IconPath
@@ -1844,24 +1839,24 @@ namespace Evritra.Voice.Common
             hResult = property_store.GetValue(ref DENFINE_PROPERTYKEY.PKEY_DeviceClass_IconPath, out property_value);
             if (hResult < 0)
             {
-                return tempId;
+                return icon_id;
             }
 
             //取图标路径中"-"之后的编号
-            tempId = property_value.Value?.ToString();
-            if (!string.IsNullOrEmpty(tempId))
+            icon_id = property_value.Value?.ToString();
+            if (!string.IsNullOrEmpty(icon_id))
             {
-                pos = tempId.IndexOf("-");
+                pos = icon_id.IndexOf("-");
                 if (pos == -1)
                     return "0";
-                tempId = tempId.Substring(pos + 1);
-                if (!IsKnownDeviceType(tempId))
+                icon_id = icon_id.Substring(pos + 1);
+                if (!IsKnownDeviceType(icon_id))
                 {
-                    tempId = "0";
+                    icon_id = "0";
                 }
             }
 
-            return tempId;
+            return icon_id;
         }
 
         /// <summary>
@@ -1945,75 +1940,75 @@ namespace Evritra.Voice.Common
         //计算实时音量强度32Bits
         private static int GetPcmIntensityBit32(byte[] pcmdata, int size)
         {
-            int intencity = 0;
+            int intensity = 0;
             double max = 0;
 
-            float[] bytedata = new float[size / 4];
-            int pxCurpoint = 0;
+            float[] samples = new float[size / 4];
+            int sample_count = 0;
             try
             {
                 // Reads 32-bit float samples. Peaks at or above 0.1 all report 10.
                 for (int i = 0; i <= size - 4; i += 4)
                 {
-                    bytedata[pxCurpoint++] = BitConverter.ToSingle(pcmdata, i);
+                    samples[sample_count++] = BitConverter.ToSingle(pcmdata, i);
                 }
-                max = bytedata.Max();
+                max = samples.Max();
                 if (max > 0)
                 {
                     // For example, a peak of 0.05 gives 5. Non-positive peaks give 0.
-                    intencity = (int)(max * 100);
+                    intensity = (int)(max * 100);
                 }
 
-                if (intencity > 10)
+                if (intensity > 10)
                 {
-                    intencity = 10;
+                    intensity = 10;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Instance.Error("CoreAudioWrapper", "GetPcmIntensityBit32", ex.Message);
             }
-            return intencity;
+            return intensity;
         }
 
         //计算实时音量强度24Bits
         private static int GetPcmIntensityBit24(byte[] pcmdata, int size)
         {
-            int intencity = 0;
+            int intensity = 0;
             double max = 0;
 
-            int[] bytedata = new int[size / 3];
-            int pxCurpoint = 0;
+            int[] samples = new int[size / 3];
+            int sample_count = 0;
             try
             {
                 for (int i = 0; i <= size - 3; i += 3)
                 {
-                    bytedata[pxCurpoint++] = bytesToInt(pcmdata, i);
+                    samples[sample_count++] = bytesToInt(pcmdata, i);
                 }
                 // The peak of the signed 24-bit samples, as a fraction of full scale, is scaled by
                 // 100 as for 32-bit float samples.
-                max = bytedata.Max();
+                max = samples.Max();
                 if (max > 0)
                 {
-                    intencity = (int)(max / 8388608 * 100);
+                    intensity = (int)(max / 8388608 * 100);
                 }
 
-                if (intencity > 10)
+                if (intensity > 10)
                 {
-                    intencity = 10;
+                    intensity = 10;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Instance.Error("CoreAudioWrapper", "GetPcmIntensityBit24", ex.Message);
             }
-            return intencity;
+            return intensity;
         }
 
         //计算实时音量强度16Bits
         private static int GetPcmIntensityBit16(byte[] pcmdata, int size)
         {
-            int intencity = 0;
+            int intensity = 0;
             double max = 0;
 
             Int16 value = 0;
@@ -2030,19 +2025,19 @@ namespace Evritra.Voice.Common
                 {
                     // For example, a mean of 3276.7 gives 3276.7 * 300 / 32767 = 30, and 30 / 10 =
                     // 3. The result saturates at a mean of about 36044.
-                    intencity = (int)(max * 300 / 32767) / 10;
+                    intensity = (int)(max * 300 / 32767) / 10;
                 }
 
-                if (intencity > 10)
+                if (intensity > 10)
                 {
-                    intencity = 10;
+                    intensity = 10;
                 }
             }
             catch (Exception ex)
             {
                 Logger.Instance.Error("CoreAudioWrapper", "GetPcmIntensityBit16", ex.Message);
             }
-            return intencity;
+            return intensity;
         }
 
         /// <summary>
@@ -2058,7 +2053,7 @@ namespace Evritra.Voice.Common
             {
                 // Little-endian 24-bit sample, sign-extended from the top byte, so the result is
                 // -8388608..8388607.
-                value = (int)((src[offset] & 0xFF)
+                value = ((src[offset] & 0xFF)
                             | ((src[offset + 1] & 0xFF) << 8)
                             | ((src[offset + 2] & 0xFF) << 16)
                             ) << 8 >> 8;
@@ -2077,15 +2072,14 @@ namespace Evritra.Voice.Common
             IMMDevice speakers;
             deviceEnumerator.GetDefaultAudioEndpoint(EDataFlow.eRender, ERole.eMultimedia, out speakers);
 
-            Guid IID_IAudioSessionManager2 = typeof(IAudioSessionManager2).GUID;
-            speakers.Activate(ref IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
+            speakers.Activate(ref IIDs.IID_IAudioSessionManager2, 0, IntPtr.Zero, out object o);
             IAudioSessionManager2 mgr = (IAudioSessionManager2)o;
             IAudioSessionEnumerator sessionEnum;
             mgr.GetSessionEnumerator(out sessionEnum);
 
             sessionEnum.GetCount(out int count);
 
-            var result = (ISimpleAudioVolume)null;
+            ISimpleAudioVolume result = null;
             for (int i = 0; i < count; i++)
             {
                 sessionEnum.GetSession(i, out IAudioSessionControl ctl);
@@ -2179,8 +2173,7 @@ namespace Evritra.Voice.Common
             if (speakers == null)
                 return null;
 
-            Guid IID_IAudioEndpointVolume = typeof(IAudioEndpointVolume).GUID;
-            speakers.Activate(ref IID_IAudioEndpointVolume, CLSCTX.INPROC_SERVER, IntPtr.Zero, out object o);
+            speakers.Activate(ref IIDs.IID_IAudioEndpointVolume, CLSCTX.INPROC_SERVER, IntPtr.Zero, out object o);
             IAudioEndpointVolume ep = (IAudioEndpointVolume)o;
             Marshal.ReleaseComObject(speakers);
 
@@ -2197,8 +2190,7 @@ namespace Evritra.Voice.Common
             deviceEnumerator.GetDefaultAudioEndpoint(EDataFlow.eCapture, role, out mic);
             if (mic == null)
                 return null;
-            Guid IID_IAudioEndpointVolume = typeof(IAudioEndpointVolume).GUID;
-            mic.Activate(ref IID_IAudioEndpointVolume, CLSCTX.INPROC_SERVER, IntPtr.Zero, out object o);
+            mic.Activate(ref IIDs.IID_IAudioEndpointVolume, CLSCTX.INPROC_SERVER, IntPtr.Zero, out object o);
             IAudioEndpointVolume ep = (IAudioEndpointVolume)o;
             Marshal.ReleaseComObject(mic);
 
