@@ -154,8 +154,8 @@ namespace Evritra.Voice.Common
         /// </summary>
         public static T DeserializeByJsonNet<T>(this string json)
         {
-            T type = default(T);
-            if (string.IsNullOrEmpty(json)) return type;
+            T result = default(T);
+            if (string.IsNullOrEmpty(json)) return result;
 
             try
             {
@@ -164,9 +164,9 @@ namespace Evritra.Voice.Common
             catch (Exception)
             {
                 // The argument is default(T), not the input text, so the log shows no payload.
-                Logger.Instance.Info("HttpRequest.cs", "DeserializeByJsonNet<T>", "Http response deserialize failed for {0}", type);
+                Logger.Instance.Info("HttpRequest.cs", "DeserializeByJsonNet<T>", "Http response deserialize failed for {0}", result);
             }
-            return type;
+            return result;
         }
     }
 

@@ -170,8 +170,7 @@ namespace Evritra.Voice.Common
             // + sk, so parameter order and the percent-escape case must match what the service
             // expects.
             string sn = UrlEncodeBaidu(url + "?" + querystring + sk);
-            var md5 = MD5(sn);
-            return md5;
+            return MD5(sn);
         }
 
 
@@ -180,31 +179,31 @@ namespace Evritra.Voice.Common
             // 先使用系统的编码，这样会造成部分特殊字符不编码的问题
             str = HttpUtility.UrlEncode(str);
             // 将原来小写的转换为大写的
-            var bonryStr = Encoding.ASCII.GetBytes(str);
-            for (var i = 0; i < bonryStr.Length; i++)
+            var bytes = Encoding.ASCII.GetBytes(str);
+            for (var i = 0; i < bytes.Length; i++)
             {
                 // After HttpUtility.UrlEncode, escapes like "%2f" come out in lowercase; this
                 // raises the two hex digits after each '%' to uppercase, for example "%2f" becomes
                 // "%2F".
-                if (bonryStr[i] == 0x25)
+                if (bytes[i] == 0x25)
                 {
                     // Only the letters a to f can appear here, and subtracting 0x20 turns them
                     // into A to F.
-                    if (bonryStr[i + 1] >= 0x61)
+                    if (bytes[i + 1] >= 0x61)
                     {
-                        bonryStr[i + 1] = (byte)(bonryStr[i + 1] - 0x20);
+                        bytes[i + 1] = (byte)(bytes[i + 1] - 0x20);
                     }
 
-                    if (bonryStr[i + 2] >= 0x61)
+                    if (bytes[i + 2] >= 0x61)
                     {
-                        bonryStr[i + 2] = (byte)(bonryStr[i + 2] - 0x20);
+                        bytes[i + 2] = (byte)(bytes[i + 2] - 0x20);
                     }
                     // Skips the two hex digits just handled so they are not treated as a new
                     // escape.
                     i = i + 2;
                 }
             }
-            return Encoding.ASCII.GetString(bonryStr);
+            return Encoding.ASCII.GetString(bytes);
         }
 
         private string HttpBuildQuery(IDictionary<string, string> querystring_arrays)
@@ -230,13 +229,8 @@ namespace Evritra.Voice.Common
             try
             {
                 MD5 md5 = new MD5CryptoServiceProvider();
-                byte[] myData = md5.ComputeHash(data);
-                String str = "";
-                foreach (byte b in myData)
-                {
-                    str += b.ToString("x2");
-                }
-                String sn = BitConverter.ToString(myData).Replace("-", "");
+                byte[] hash = md5.ComputeHash(data);
+                String sn = BitConverter.ToString(hash).Replace("-", "");
                 md5.Dispose();
                 // Hex digits are lowercased, so the result is 32 lowercase characters.
                 return sn.ToLower();

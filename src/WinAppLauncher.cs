@@ -45,7 +45,7 @@ namespace Evritra.Voice.Common
                         // The loop runs at most once: success breaks out, and failure clears the
                         // flag. If the process exits between the two lookups, the loop is skipped
                         // and outlook stays null.
-                        while (!outLookProcess.HasExited && isOutlookRunning == true)
+                        while (!outLookProcess.HasExited && isOutlookRunning)
                         {
                             try
                             {
@@ -70,13 +70,13 @@ namespace Evritra.Voice.Common
                 // here as null and takes the mailto path.
                 if (outlook != null)
                 {
-                    Microsoft.Office.Interop.Outlook.MailItem m = (Microsoft.Office.Interop.Outlook.MailItem)outlook.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
-                    m.To = to;
-                    m.Body = body;
-                    m.CC = cc;
-                    m.Subject = subject;
+                    Microsoft.Office.Interop.Outlook.MailItem mail = (Microsoft.Office.Interop.Outlook.MailItem)outlook.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+                    mail.To = to;
+                    mail.Body = body;
+                    mail.CC = cc;
+                    mail.Subject = subject;
 
-                    m.Display();
+                    mail.Display();
                 }
                 else
                 {

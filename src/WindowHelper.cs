@@ -19,7 +19,7 @@ namespace Evritra.Voice.Common
         private static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
         private const int GWL_STYLE = -16;
-        private const int WS_MAXMIZEBOX = 65536;
+        private const int WS_MAXIMIZEBOX = 65536;
         private const int WS_EX_TOOLWINDOW = 0x00000080;
 
         #endregion
@@ -45,17 +45,15 @@ namespace Evritra.Voice.Common
         /// </summary>
         public static string GetMachineVersion()
         {
-            string MachineVersion = "";
+            string machineVersion = "";
             try
             {
-                WindowsAPIType DeviceVersion = WindowsAPIType.Win32_ComputerSystemProduct;
-                ManagementClass deviceinfo = new ManagementClass(DeviceVersion.ToString());
+                ManagementClass deviceinfo = new ManagementClass(WindowsAPIType.Win32_ComputerSystemProduct.ToString());
 
                 ManagementObjectCollection moc = deviceinfo.GetInstances();
                 foreach (ManagementObject mo in moc)
                 {
-                    WindowsAPIKeys Version = WindowsAPIKeys.Version;
-                    MachineVersion = mo[Version.ToString()].ToString();
+                    machineVersion = mo[WindowsAPIKeys.Version.ToString()].ToString();
                     break;
                 }
 
@@ -64,7 +62,7 @@ namespace Evritra.Voice.Common
             {
                 // ignored
             }
-            return MachineVersion;
+            return machineVersion;
         }
 
         /// <summary>
@@ -102,11 +100,11 @@ namespace Evritra.Voice.Common
             var hwnd = new WindowInteropHelper(window).Handle;
 
             var value = (int)GetWindowLong(hwnd, GWL_STYLE);
-            value &= ~((int)WS_MAXMIZEBOX);
+            value &= ~WS_MAXIMIZEBOX;
             if (hideInTaskView)
                 HideInTaskView(window);
 
-            SetWindowLong(hwnd, GWL_STYLE, value & ~((int)WS_MAXMIZEBOX));
+            SetWindowLong(hwnd, GWL_STYLE, value & ~WS_MAXIMIZEBOX);
 
         }
 
