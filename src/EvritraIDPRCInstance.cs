@@ -190,29 +190,29 @@ namespace Evritra.Voice.Common
         public String GetNickName()
         {
             Logger.Instance.Info(this.GetType().Name, "GetNickName", "Begin");
-            String tmpNickName = "";
+            String nickName = "";
             if (EvritraID.Token == null)
             {
                 Logger.Instance.Info(this.GetType().Name, "GetNickName", "End because token is null");
-                return tmpNickName;
+                return nickName;
             }
-            tmpNickName = Marshal.PtrToStringAnsi(GetNickName(REALM, EvritraID.Token));
-            Logger.Instance.Info(this.GetType().Name, "GetNickName", "End and nick name is {0}", tmpNickName);
-            return tmpNickName;
+            nickName = Marshal.PtrToStringAnsi(GetNickName(REALM, EvritraID.Token));
+            Logger.Instance.Info(this.GetType().Name, "GetNickName", "End and nick name is {0}", nickName);
+            return nickName;
         }
 
         public String GetHeadPortrait()
         {
             Logger.Instance.Info(this.GetType().Name, "GetHeadPortrait", "Begin");
-            String tmpHeadPortrait = "";
+            String headPortrait = "";
             if (EvritraID.Token == null)
             {
                 Logger.Instance.Info(this.GetType().Name, "GetHeadPortrait", "End because token is null");
-                return tmpHeadPortrait;
+                return headPortrait;
             }
-            tmpHeadPortrait = Marshal.PtrToStringAnsi(GetHeadPortrait(REALM, EvritraID.Token));
-            Logger.Instance.Info(this.GetType().Name, "GetHeadPortrait", "end and headPortrait is {0}", tmpHeadPortrait);
-            return tmpHeadPortrait;
+            headPortrait = Marshal.PtrToStringAnsi(GetHeadPortrait(REALM, EvritraID.Token));
+            Logger.Instance.Info(this.GetType().Name, "GetHeadPortrait", "end and headPortrait is {0}", headPortrait);
+            return headPortrait;
         }
 
         /// <summary>
@@ -366,9 +366,9 @@ namespace Evritra.Voice.Common
             Logger.Instance.Info(this.GetType().Name, "GetSTByGroup", "Begin");
             // usecache=false forces the library to produce a fresh ticket rather than a cached
             // one. Only whether it is empty gets logged.
-            var ST = Marshal.PtrToStringAnsi(getSTByGroup(REALM, false, GroupName));
-            Logger.Instance.Info(this.GetType().Name, "GetSTByGroup", "End and ST is empty: {0}", string.IsNullOrEmpty(ST));
-            return ST;
+            var st = Marshal.PtrToStringAnsi(getSTByGroup(REALM, false, GroupName));
+            Logger.Instance.Info(this.GetType().Name, "GetSTByGroup", "End and ST is empty: {0}", string.IsNullOrEmpty(st));
+            return st;
         }
 
         private string GetUserNameByGroup()
@@ -399,7 +399,6 @@ namespace Evritra.Voice.Common
         {
             Logger.Instance.Info(this.GetType().Name, "ClearEvritraIDInfo", "Begin");
             LoginStatus = EvritraIDLoginStatus.OFFLINE;
-            LoginStatus = EvritraIDLoginStatus.OFFLINE;
             EvritraID.NickName = String.Empty;
             EvritraID.UserID = String.Empty;
             EvritraID.Token = String.Empty;
@@ -417,8 +416,8 @@ namespace Evritra.Voice.Common
         {
             if (owner != null)
             {
-                IntPtr HostWindow = new WindowInteropHelper(owner).Handle;
-                LoginByGroup(HostWindow, null);
+                IntPtr hostWindow = new WindowInteropHelper(owner).Handle;
+                LoginByGroup(hostWindow, null);
             }
             else
             {

@@ -515,8 +515,9 @@ namespace Evritra.Voice.Common
 
                     var requestTokenResponse = ssoAgent.RequestTokenSilently();
                     bool requestOK = false;
-                    // Status 1001 gets one extra fixed 10 second wait before the second request.
-                    if (requestTokenResponse?.status == 1001)
+                    // CLIENT_CERTIFICATE_INVALID gets one extra fixed 10 second wait before the second
+                    // request.
+                    if (requestTokenResponse?.status == (int)ResponseStatus.CLIENT_CERTIFICATE_INVALID)
                     {
                         Logger.Instance.Error("EvritraIDWorldWideInstance", "RefreshEvritraIDUADToken", $"first get failed {requestTokenResponse.status}");
 
@@ -740,7 +741,7 @@ namespace Evritra.Voice.Common
 
                 var requestTokenResponse = ssoAgent.RequestTokenSilently();
                 bool requestOK = false;
-                if (requestTokenResponse?.status == 1001)
+                if (requestTokenResponse?.status == (int)ResponseStatus.CLIENT_CERTIFICATE_INVALID)
                 {
                     Logger.Instance.Error("EvritraIDWorldWideInstance", "RefreshEvritraIdSync", $"first get failed {requestTokenResponse.status}");
 
