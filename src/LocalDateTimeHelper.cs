@@ -83,7 +83,6 @@ namespace Evritra.Voice.Common
                     // A bare HH:mm is parsed as today's date, so the output shows today's date
                     // along with the time. The marker holds local time, so nothing is shifted.
                     DateTime dt = DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
-                    dt = dt.ToLocalTime();
                     timeText = (dt.ToShortDateString() + "  " + dt.ToShortTimeString());
                 }
                 catch
@@ -110,7 +109,6 @@ namespace Evritra.Voice.Common
                     // Parsing the 月/日 text depends on the current culture. A parse failure keeps
                     // the raw marker in the message.
                     DateTime dt = DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
-                    dt = dt.ToLocalTime();
                     timeText = (dt.ToShortDateString() + "  " + dt.ToShortTimeString());
                 }
                 catch
@@ -133,7 +131,6 @@ namespace Evritra.Voice.Common
                     int targetLength = match.Value.Length - 11;
                     string time = match.Value.Substring(8, targetLength);
                     DateTime dt = DateTime.Parse(time, CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal);
-                    dt = dt.ToLocalTime();
                     timeText = (dt.ToShortDateString() + "  " + dt.ToShortTimeString());
                 }
                 catch
